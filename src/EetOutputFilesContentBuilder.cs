@@ -113,8 +113,8 @@ namespace WelreNex.EET.Sender
         private void FillStateDetailShort()
         {
             // The status detail texts from the response are written unchanged under their fixed
-            // file names.
-            var outputShort = new OutputFileInfo(Const.FILE_DETAIL_SHORT, m_eetResponse.DetailShort)
+            // file names in the output file's directory.
+            var outputShort = new OutputFileInfo(SenderHelper.BuildShortDetailsFileName(m_outputFileName), m_eetResponse.DetailShort)
             {
                 Encoding = Encoding.GetEncoding(Const.LATIN2_CODEPAGE)
             };
@@ -123,7 +123,7 @@ namespace WelreNex.EET.Sender
 
         private void FillStateDetailFull()
         {
-            var outputFull = new OutputFileInfo(Const.FILE_DETAIL_FULL, m_eetResponse.DetailFull)
+            var outputFull = new OutputFileInfo(SenderHelper.BuildFullDetailsFileName(m_outputFileName), m_eetResponse.DetailFull)
             {
                 Encoding = Encoding.GetEncoding(Const.LATIN2_CODEPAGE)
             };

@@ -82,6 +82,7 @@ namespace WelreNex.EET.Sender
 
             // Silent mode is off unless the file sets it.
             SendRequest.IsSilentMode = configuration.GetBoolValue(Const.IS_SILENT_MODE, false);
+            ShowErrors = !SendRequest.IsSilentMode;
         }
     }
 }
