@@ -44,7 +44,15 @@ namespace WelreNex.EET.Sender.Stubs
             {
                 while (listener.IsListening)
                 {
-                    var context = listener.GetContext();
+                    HttpListenerContext context;
+                    try
+                    {
+                        context = listener.GetContext();
+                    }
+                    catch (Exception)
+                    {
+                        return; // the listener was stopped
+                    }
                     try
                     {
                         var answer = Encoding.UTF8.GetBytes(Answer(context.Request.InputStream).ToString(SaveOptions.DisableFormatting));
