@@ -41,10 +41,10 @@ namespace WelreNex.EET.Sender
 
             // input and output files CANNOT be the same,
             // because the configuration file would be overwritten by Main.Save()
-            if (string.Equals(s_inputFileName, s_outputFileName))
+            if (string.Equals(s_inputFileName, s_outputFileName, StringComparison.OrdinalIgnoreCase))
             {
-                // Exit code 2 reports that the input and output names are identical. Nothing has
-                // been read at this point.
+                // Exit code 2 reports that the input and output names are the same, letter case
+                // aside. Nothing has been read at this point.
                 ShowErrorWindow("Vstupní parametry aplikace nesmí být stejné.");
                 Environment.Exit(2);
             }

@@ -108,8 +108,8 @@ namespace WelreNex.EET.Sender
         {
             value = value.Trim();
             // Quotes are removed only when a single quote stands at both ends of the trimmed
-            // value. "'abc'" gives "abc", while "'abc" is kept as it is.
-            if (value.StartsWith("'") && value.EndsWith("'"))
+            // value. "'abc'" gives "abc", while "'abc" and a lone "'" are kept as they are.
+            if (value.Length > 1 && value.StartsWith("'") && value.EndsWith("'"))
             {
                 value = value.Remove(0, 1).Remove(value.Length - 2, 1);
             }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Xunit;
 
 namespace WelreNex.EET.Sender.Tests
@@ -46,6 +47,13 @@ namespace WelreNex.EET.Sender.Tests
             Assert.Equal("False", output["isconfirmdatespecified"]);
             Assert.Equal("", output["fik"]);
             Assert.Contains("kódem 6: DIC poplatnika ma chybnou strukturu", TestRun.Detail(outputFileName, Const.FILE_DETAIL_SHORT));
+        }
+
+        [Fact]
+        public void Errors_AreShownInAWindow_UnlessSilent()
+        {
+            Assert.True(new EetSendApplicationConfiguration(new Dictionary<string, string>()).ShowErrors);
+            Assert.False(new EetSendApplicationConfiguration(new Dictionary<string, string> {{"issilentmode", "true"}}).ShowErrors);
         }
 
         [Fact]

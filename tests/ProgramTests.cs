@@ -26,12 +26,20 @@ namespace WelreNex.EET.Sender.Tests
             // An unhandled exception, here a missing input file, ends with exit code 1.
             Assert.Equal(1, RunProgram(Path.Combine(directory, "missing.ini"), outputFileName));
             Assert.Contains("FileNotFoundException", File.ReadAllText(exceptionFileName));
+
+            // Names that differ only in letter case name one file on Windows, so the run stops
+            // before it reads anything (here, with no display for the error window, with code 1).
+            var upperInputFileName = Path.Combine(directory, "IN.INI");
+            Assert.NotEqual(0, RunProgram(inputFileName, upperInputFileName));
+            Assert.False(File.Exists(upperInputFileName));
         }
 
         private static int RunProgram(string inputFileName, string outputFileName)
         {
             var exe = typeof(Program).Assembly.Location;
-            using (var process = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" \"{inputFileName}\" \"{outputFileName}\"") {UseShellExecute = false}))
+            var startInfo = new ProcessStartInfo("mono", $"\"{exe}\" \"{inputFileName}\" \"{outputFileName}\"") {UseShellExecute = false};
+            startInfo.EnvironmentVariables.Remove("DISPLAY");
+            using (var process = Process.Start(startInfo))
             {
                 process.WaitForExit();
                 return process.ExitCode;
