@@ -30,10 +30,10 @@ namespace WelreNex.EET.Sender
                 var applicationRunner = CreateApplicationRunner();
                 // Any text from the configuration check stops the run before the service is
                 // called, and that text is returned as the errors.
-                var checkConfiguration = applicationRunner.CheckConfiguration().ToList();
-                if (checkConfiguration.Count > 0)
+                var configurationErrors = applicationRunner.CheckConfiguration().ToList();
+                if (configurationErrors.Count > 0)
                 {
-                    return checkConfiguration;
+                    return configurationErrors;
                 }
                 var runResult = applicationRunner.Run();
                 if (runResult == null)

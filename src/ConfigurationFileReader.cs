@@ -38,25 +38,25 @@ namespace WelreNex.EET.Sender
         /// </summary>
         private void ReadConfiguration()
         {
-            var cu = File.ReadAllLines(m_fileName);
+            var lines = File.ReadAllLines(m_fileName);
 
             // does configuration file contain text
-            if (cu.Length < 1) return;
+            if (lines.Length < 1) return;
 
             // read section name
-            m_sectionName = cu[0].Remove(cu[0].Length - 1, 1).Remove(0, 1);
+            m_sectionName = lines[0].Remove(lines[0].Length - 1, 1).Remove(0, 1);
 
             // read configuration lines
-            for (var i = 1; i < cu.Length; ++i)
+            for (var i = 1; i < lines.Length; ++i)
             {
-                var arg = cu[i].Trim();
-                if (String.IsNullOrEmpty(arg)) continue;
+                var line = lines[i].Trim();
+                if (String.IsNullOrEmpty(line)) continue;
 
                 // Every non-blank line after the header must contain '='. The split is at the
                 // first one, so "Bkp=a=b" gives the value "a=b".
-                var sep = arg.IndexOf('=');
-                var name = arg.Substring(0, sep);
-                var value = arg.Substring(sep + 1, arg.Length - sep - 1);
+                var sep = line.IndexOf('=');
+                var name = line.Substring(0, sep);
+                var value = line.Substring(sep + 1, line.Length - sep - 1);
 
                 // Names are lower-cased so that lookups ignore case. A repeated name makes Add
                 // throw.

@@ -57,12 +57,12 @@ namespace WelreNex.EET.Sender
             // find valid operation configuration
             foreach (var configurationSection in SECTIONS)
             {
-                var configuratior = fileReader.GetSectionConfiguration(configurationSection);
+                var sectionConfiguration = fileReader.GetSectionConfiguration(configurationSection);
 
-                if (configuratior.Count == 0)
+                if (sectionConfiguration.Count == 0)
                     continue;
 
-                ConfigureApplication(configurationSection, configuratior);
+                ConfigureApplication(configurationSection, sectionConfiguration);
 
                 // operation configuration has been found
                 var runResult = ApplicationRunner.Run(s_applicationConfiguration).ToList();
