@@ -20,7 +20,6 @@ namespace WelreNex.EET.Sender
             m_eetResponse = eetResponse;
             m_mainOutputFileContent = new StringBuilder();
             m_outputFiles = new List<OutputFileInfo>();
-            m_eetResponse = eetResponse;
             m_title = title;
             m_outputFileName = outputFileName;
         }
@@ -64,10 +63,10 @@ namespace WelreNex.EET.Sender
                 // each of 200 chars length
 
                 // first string is always 200 chars
-                pkp1 = m_eetResponse.Pkp?.Substring(0, 200);
+                pkp1 = m_eetResponse.Pkp.Substring(0, 200);
 
                 // second string can have less then 200 chars
-                pkp2 = m_eetResponse.Pkp?.Substring(200, m_eetResponse.Pkp.Length - 200);
+                pkp2 = m_eetResponse.Pkp.Substring(200, m_eetResponse.Pkp.Length - 200);
             }
 
             // The keys Pkp1, Pkp2 and Bkp match the input keys that

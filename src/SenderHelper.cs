@@ -96,8 +96,7 @@ namespace WelreNex.EET.Sender
                 // Local kind, so 10:15:30.750 becomes 10:15:30.
                 if (DateTime.TryParse(value, out var datetimeValue))
                 {
-                    var dateValue = new DateTime(datetimeValue.Year, datetimeValue.Month, datetimeValue.Day, datetimeValue.Hour, datetimeValue.Minute, datetimeValue.Second, DateTimeKind.Local);
-                    return dateValue;
+                    return new DateTime(datetimeValue.Year, datetimeValue.Month, datetimeValue.Day, datetimeValue.Hour, datetimeValue.Minute, datetimeValue.Second, DateTimeKind.Local);
                 }
             }
 
