@@ -20,7 +20,7 @@ namespace WelreNex.EET.Sender.Tests
             // An error that the run reports: the text goes to EXCEPT.MSG and no output is written.
             File.WriteAllText(inputFileName, "[EETGeneratePKP]\nCertThumbprint=0000\n" + TestRun.SALE);
             Assert.Equal(0, RunProgram(inputFileName, outputFileName));
-            Assert.Contains("nebyl v osobním úložišti certifikátů nalezen", File.ReadAllText(exceptionFileName, Encoding.GetEncoding(852)));
+            Assert.Contains("nebyl v osobním úložišti certifikátů nalezen", File.ReadAllText(exceptionFileName, Encoding.GetEncoding(Const.LATIN2_CODEPAGE)));
             Assert.False(File.Exists(outputFileName));
 
             // An unhandled exception, here a missing input file, ends with exit code 1.

@@ -45,7 +45,7 @@ namespace WelreNex.EET.Sender.Tests
 
         public static string Detail(string outputFileName, string fileName)
         {
-            return File.ReadAllText(Path.Combine(Path.GetDirectoryName(outputFileName), fileName), Encoding.GetEncoding(852));
+            return File.ReadAllText(Path.Combine(Path.GetDirectoryName(outputFileName), fileName), Encoding.GetEncoding(Const.LATIN2_CODEPAGE));
         }
 
         /// <summary>
